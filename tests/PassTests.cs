@@ -1,0 +1,86 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using IxvoVia.Class;
+using Microsoft.Win32;
+using Xunit;
+
+namespace IxvoVia.Tests
+{
+    /// <summary>
+    /// Each pass run through Program as a user starts it.
+    /// </summary>
+    public class PassTests : RegistryLayout
+    {
+        [Fact]
+        public void InstallCopiesTheMenuAndPutsTheProductFolderFirstInEveryProfile()
+        {
+            // Install cuts the version segment, so SOFTWARE\Bluebeam Software\21 is read as
+            // SOFTWARE\Bluebeam Software.
+            const String Key = @"SOFTWARE\Bluebeam Software\Revu";
+            RFunct.WriteValue(Registry.LocalMachine, Key, "RevuLauncherFolder", location);
+            File.WriteAllText(location + "/UserDataCache/Support/acad.cui", "menu");
+            RFunct.WriteValue(Registry.CurrentUser, Key, "RoamableRootFolder", root + @"/roam\");
+            Lay(Key + @"\Profiles\Default\General", "ACAD", @"C:\Brand\old;C:\Users\ann\appdata\roaming\X;C:\A");
+
+            Program.Main(new[] { "Install", brandFolder, "Brand" });
+
+            Assert.Equal("menu", File.ReadAllText(root + "/roam/Support/acad.cui"));
+            AssertBoth(brandFolder + @";%USERPROFILE%\appdata\roaming\X;C:\A", Key + @"\Profiles\Default\General", "ACAD");
+        }
+
+        [Fact]
+        public void RepairReadsTheListCopiesTheTemplateAndCreatesThePlotStyleFolder()
+        {
+            const String Key = @"SOFTWARE\IxvoViaTest\Rel\Revu";
+            Directory.CreateDirectory(root + "/repair");
+            File.WriteAllText(root + "/repair/list.in", @"x$Name$SOFTWARE\IxvoViaTest\Rel\21" + "\n");
+            RFunct.WriteValue(Registry.LocalMachine, Key, "RevuLauncherFolder", location);
+            File.WriteAllText(brandFolder + "/IxdeRo.dwt", "template");
+            RFunct.WriteValue(Registry.CurrentUser, Key + @"\Profiles\Default\General", "TemplatePath", root + "/templates;" + root + "/other");
+            RFunct.WriteValue(Registry.CurrentUser, Key + @"\Profiles\Default\General", "PrinterStyleSheetDir", root + "/plot");
+
+            Program.Main(new[] { "Repair", brandFolder, "Brand", root + "/repair", "list" });
+
+            Assert.Equal("template", File.ReadAllText(root + "/templates/IxdeRo.dwt"));
+            Assert.True(Directory.Exists(root + "/plot"));
+        }
+
+        [Fact]
+        public void UnInstallScansTheWholeVersionKeyRewritesItsProfiles()
+        {
+            const String Key = @"SOFTWARE\Bluebeam Software\21\Revu";
+            RFunct.WriteValue(Registry.LocalMachine, Key, "RevuLauncherFolder", location);
+            RFunct.WriteValue(Registry.CurrentUser, Key + @"\Profiles\Default\General", "ACAD", @"C:\Brand\old;C:\A");
+            RFunct.WriteValue(Registry.CurrentUser, Key + @"\Profiles\Default\General", "PrinterStyleSheetDir", root + "/plot");
+
+            Program.Main(new[] { "UnInstall", brandFolder, "Brand" });
+
+            Assert.Equal(new[] { "Bluebeam Revu 21", location, Key, null }, Vars.acadList.Single());
+            Assert.Equal(brandFolder + @";C:\A", RFunct.ReadValue(Registry.CurrentUser, Key + @"\Profiles\Default\General", "ACAD"));
+        }
+
+        [Theory]
+        [InlineData(null, "Brand: Some files has been modified or deleted.")]
+        [InlineData("x$Name", "Brand: Index was outside the bounds of the array.")]
+        public void RepairWithoutAUsableListShowsTheMessageAndExitsZero(String line, String message)
+        {
+            Directory.CreateDirectory(root + "/repair");
+            if (line != null) File.WriteAllText(root + "/repair/list.in", line + "\n");
+            ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + typeof(Program).Assembly.Location + "\" Repair \"" + brandFolder + "\" Brand \"" + root + "/repair\" list")
+            {
+                UseShellExecute = false,
+                RedirectStandardError = true
+            };
+
+            using (Process program = Process.Start(start))
+            {
+                String error = program.StandardError.ReadToEnd();
+                program.WaitForExit();
+                Assert.Equal(message, error.Trim());
+                Assert.Equal(0, program.ExitCode);
+            }
+        }
+    }
+}
