@@ -5,8 +5,8 @@
  * list of version keys or, in Repair mode, the keys listed in a .in file to doAutoCAD. doInstall
  * and doUnInstall hand one product key to doAllprofiles, which handles the current user through
  * doAllprofilesAdmin and then every hive under HKEY_USERS through doAllprofilesLocalUsers.
- * Vars.IsRepairMode decides which file steps run; template copying and plot style folder creation
- * happen only outside Install mode.
+ * Vars.IsRepairMode decides which file steps run; template copying happens only outside Install
+ * mode, Repair creates the plot style folder and UnInstall removes BRAND.ctb from it.
  */
 using System;
 using System.Collections.Generic;
@@ -487,7 +487,8 @@ namespace IxvoVia
         /// <summary>
         /// For the user hive named strUser, rewrites each profile in list. Vars.IxdeRopath goes
         /// to the front of the search path, and to TRUSTEDPATHS on newer releases; outside Install
-        /// mode it also copies .dwt templates and handles the plot style folder. Every key is
+        /// mode it also copies .dwt templates, Repair creates the plot style folder and UnInstall
+        /// removes BRAND.ctb from it. Every key is
         /// relative to HKEY_USERS, e.g. &lt;sid&gt;\SOFTWARE\X\R20.0\Profiles\&lt;name&gt;\General.
         /// </summary>
         private static void doAllprofilesLocalUsers(String[] list, String strUser, String keyName)
@@ -745,10 +746,10 @@ namespace IxvoVia
                     { }
                 }
 
-                // Outside Install mode only the folder meant for BRAND.ctb is created, from the
+                // In Repair mode only the folder meant for BRAND.ctb is created, from the
                 // first ';' entry. For example, C:\Styles;D:\More gives C:\Styles; no .ctb file is
                 // written here.
-                if ((pPath != null) && (pPath != string.Empty) && (Vars.IsRepairMode != InstallMode.Install))
+                if ((pPath != null) && (pPath != string.Empty) && (Vars.IsRepairMode == InstallMode.Repair))
                 {
                     try
                     {
@@ -1042,9 +1043,9 @@ namespace IxvoVia
                     { }
                 }
 
-                // In Repair and UnInstall modes only the folder for BRAND.ctb is created, from the
+                // In Repair mode only the folder for BRAND.ctb is created, from the
                 // first plot style entry.
-                if ((pPath != null) && (pPath != string.Empty) && (Vars.IsRepairMode != InstallMode.Install))
+                if ((pPath != null) && (pPath != string.Empty) && (Vars.IsRepairMode == InstallMode.Repair))
                 {
                     try
                     {

@@ -48,17 +48,20 @@ namespace IxvoVia.Tests
         }
 
         [Fact]
-        public void UnInstallScansTheWholeVersionKeyRewritesItsProfiles()
+        public void UnInstallScansTheWholeVersionKeyRewritesItsProfilesAndRemovesTheStyleSheet()
         {
             const String Key = @"SOFTWARE\Bluebeam Software\21\Revu";
             RFunct.WriteValue(Registry.LocalMachine, Key, "RevuLauncherFolder", location);
             RFunct.WriteValue(Registry.CurrentUser, Key + @"\Profiles\Default\General", "ACAD", @"C:\Brand\old;C:\A");
             RFunct.WriteValue(Registry.CurrentUser, Key + @"\Profiles\Default\General", "PrinterStyleSheetDir", root + "/plot");
+            Directory.CreateDirectory(root + "/plot");
+            File.WriteAllText(root + "/plot/BRAND.ctb", "styles");
 
             Program.Main(new[] { "UnInstall", brandFolder, "Brand" });
 
             Assert.Equal(new[] { "Bluebeam Revu 21", location, Key, null }, Vars.acadList.Single());
             Assert.Equal(brandFolder + @";C:\A", RFunct.ReadValue(Registry.CurrentUser, Key + @"\Profiles\Default\General", "ACAD"));
+            Assert.False(File.Exists(root + "/plot/BRAND.ctb"));
         }
 
         [Theory]
