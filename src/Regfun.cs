@@ -206,6 +206,10 @@ namespace IxvoVia
                                      @"SOFTWARE\Wow6432Node\CADSTA\CADSTA Elements\Release 2012\APPLICATIONS\CADSTA Max",
                                      @"SOFTWARE\Wow6432Node\CADSTA\CADSTA Elements\Release 2013\APPLICATIONS\CADSTA Max" };
 
+            foreach (String alist7 in acadList7)
+            {
+                this.doThirdParty(alist7);
+            }
         }
         /// <summary>
         /// Copies the menu customization file from the install folder in location into the user's

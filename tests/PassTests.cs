@@ -85,5 +85,21 @@ namespace IxvoVia.Tests
                 Assert.Equal(0, program.ExitCode);
             }
         }
+
+        [Fact]
+        public void DoRegRecordsALaidOutThirdPartyApplication()
+        {
+            Vars.IsRepairMode = InstallMode.Install;
+            new Regfun().DoReg();
+            Assert.Empty(Vars.thirdPartyList);
+
+            const String Key = @"SOFTWARE\CADSTA\CADSTA Elements\Release 2010\APPLICATIONS\CADSTA Max";
+            RFunct.WriteValue(Registry.LocalMachine, Key, "Name", "CADSTA Max");
+            RFunct.WriteValue(Registry.LocalMachine, Key, "Module", @"C:\CADSTA\Max\max.dll");
+            new Regfun().DoReg();
+
+            Assert.Equal(new[] { "CADSTA Max  2010", @"C:\CADSTA\Max", Key }, Vars.thirdPartyList.Single());
+            Assert.Equal(new[] { " 2010" }, Vars.thirdPartyCheck);
+        }
     }
 }
