@@ -48,9 +48,9 @@ namespace IxvoVia
         /// </summary>
         public struct TOKEN_PRIVILEGES
         {
+            public Int32 PrivilegeCount;
             public LUID Luid;
             public Int32 Attributes;
-            public Int32 PrivilegeCount;
         }
 
         /// <summary>
@@ -263,10 +263,10 @@ namespace IxvoVia
         {
             if (!curKey.ToLower().Contains("zwcad"))
             {
-                // In Install and Repair modes the last path segment is cut off, e.g. SOFTWARE\A\21
-                // becomes SOFTWARE\A. Replace removes every occurrence of that segment, not just
-                // the trailing one; keys containing zwcad keep their full path.
-                if (Vars.IsRepairMode == InstallMode.Install || Vars.IsRepairMode == InstallMode.Repair)
+                // In Repair mode the last path segment of the listed key is cut off, e.g.
+                // SOFTWARE\A\21\Revu becomes SOFTWARE\A\21. Replace removes every occurrence of that
+                // segment, not just the trailing one; keys containing zwcad keep their full path.
+                if (Vars.IsRepairMode == InstallMode.Repair)
                     curKey = curKey.Replace(@"\" + curKey.Split('\\').LastOrDefault(), string.Empty);
             }
 
@@ -393,8 +393,8 @@ namespace IxvoVia
         }
         /// <summary>
         /// Copies sourceFilename to destFilename, overwriting. If the source is missing it tries
-        /// localized variants in the order en-us, en-uk, en-au, en-nz. Any exception is swallowed,
-        /// so a failed copy goes unreported.
+        /// localized variants in the order en-us, en-uk, en-au, en-nz. A failed copy is written to
+        /// the log and the install goes on.
         /// </summary>
         private void fileCopy(string sourceFilename, string destFilename)
         {
@@ -424,8 +424,10 @@ namespace IxvoVia
                     File.Copy(sourceFilename.Replace(@"Support", @"en-nz\Support"), destFilename, true);
                 }
             }
-            catch
-            { }
+            catch (Exception ex)
+            {
+                LogBL.WriteLog("fileCopy " + destFilename + " " + ex.Message);
+            }
         }
 
         private void makelog()

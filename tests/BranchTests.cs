@@ -54,13 +54,13 @@ namespace IxvoVia.Tests
         [Fact]
         public void ProgecadKeysAreFoundByCurDirAndRewriteTheFiveConfigValues()
         {
-            const String Key = @"SOFTWARE\IxvoViaTest\progeCAD";
+            const String Key = @"SOFTWARE\IxvoViaTest\progeCAD\2020";
             String[] values = { "Blocks", "Menu", "SRCHPATH", "BLOCKSPATH", "MENUPATH" };
             RFunct.WriteValue(Registry.LocalMachine, Key + @"\Revu\Capabilities", "CurDir", root + "/progecad 2020");
             foreach (String value in values) Lay(Key + @"\Revu\Profiles\Default\Config", value, @"C:\Brand\old;C:\A");
             Vars.IsRepairMode = InstallMode.Install;
 
-            regfun.doAutoCAD(Key + @"\2020");
+            regfun.doAutoCAD(Key);
             Assert.Equal(new[] { "progecad 2020", root + "/progecad 2020", Key + @"\Revu", null }, Vars.acadList.Single());
             regfun.doInstall(Vars.acadList[0][1], Vars.acadList[0][2]);
 

@@ -16,9 +16,7 @@ namespace IxvoVia.Tests
         [Fact]
         public void InstallCopiesTheMenuAndPutsTheProductFolderFirstInEveryProfile()
         {
-            // Install cuts the version segment, so SOFTWARE\Bluebeam Software\21 is read as
-            // SOFTWARE\Bluebeam Software.
-            const String Key = @"SOFTWARE\Bluebeam Software\Revu";
+            const String Key = @"SOFTWARE\Bluebeam Software\21\Revu";
             RFunct.WriteValue(Registry.LocalMachine, Key, "RevuLauncherFolder", location);
             File.WriteAllText(location + "/UserDataCache/Support/acad.cui", "menu");
             RFunct.WriteValue(Registry.CurrentUser, Key, "RoamableRootFolder", root + @"/roam\");
@@ -26,6 +24,7 @@ namespace IxvoVia.Tests
 
             Program.Main(new[] { "Install", brandFolder, "Brand" });
 
+            Assert.Equal(new[] { "Bluebeam Revu 21", location, Key, null }, Vars.acadList.Single());
             Assert.Equal("menu", File.ReadAllText(root + "/roam/Support/acad.cui"));
             AssertBoth(brandFolder + @";%USERPROFILE%\appdata\roaming\X;C:\A", Key + @"\Profiles\Default\General", "ACAD");
         }
@@ -33,9 +32,9 @@ namespace IxvoVia.Tests
         [Fact]
         public void RepairReadsTheListCopiesTheTemplateAndCreatesThePlotStyleFolder()
         {
-            const String Key = @"SOFTWARE\IxvoViaTest\Rel\Revu";
+            const String Key = @"SOFTWARE\IxvoViaTest\21\Revu";
             Directory.CreateDirectory(root + "/repair");
-            File.WriteAllText(root + "/repair/list.in", @"x$Name$SOFTWARE\IxvoViaTest\Rel\21" + "\n");
+            File.WriteAllText(root + "/repair/list.in", "x$Name$" + Key + "\n");
             RFunct.WriteValue(Registry.LocalMachine, Key, "RevuLauncherFolder", location);
             File.WriteAllText(brandFolder + "/IxdeRo.dwt", "template");
             RFunct.WriteValue(Registry.CurrentUser, Key + @"\Profiles\Default\General", "TemplatePath", root + "/templates;" + root + "/other");
