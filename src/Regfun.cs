@@ -9,15 +9,11 @@
  * mode, Repair creates the plot style folder and UnInstall removes BRAND.ctb from it.
  */
 using System;
-using System.Collections.Generic;
-using System.Diagnostics;
 using Microsoft.Win32;
 using System.Runtime.InteropServices;
-using System.Security.Principal;
 using System.Windows;
 using System.Linq;
 using System.IO;
-using System.Linq.Expressions;
 using System.Management;
 using IxvoVia.Class;
 
@@ -453,8 +449,7 @@ namespace IxvoVia
 
             // Every subkey of HKEY_USERS is a loaded hive, named by a SID, .DEFAULT or a _Classes
             // suffix.
-            RegistryKey key = Registry.Users;
-            string[] names = key.GetSubKeyNames();
+            string[] names = Registry.Users.GetSubKeyNames();
 
             // With no hives there is nothing to rewrite or unload.
             if (names.Length == 0) return;
@@ -480,12 +475,9 @@ namespace IxvoVia
                         doAllprofilesLocalUsers(localUsers2, s, keyName.Replace("Wow6432Node\\", ""));
                     }
                 }
-                // The return code in RetVal is not examined, so a hive that cannot be unloaded
-                // passes silently.
-                Int32 RetVal = RegUnLoadKey(
-                                                      HKEY_USERS,
-                                                      s
-                                                     );
+                // The return code is not examined, so a hive that cannot be unloaded passes
+                // silently.
+                RegUnLoadKey(HKEY_USERS, s);
 
             }
         }
@@ -748,7 +740,7 @@ namespace IxvoVia
                             fi.CopyTo(fi2.FullName, true);
                         }
                     }
-                    catch (Exception ex)
+                    catch
                     { }
                 }
 
@@ -775,7 +767,7 @@ namespace IxvoVia
                         }
 
                     }
-                    catch (Exception ex)
+                    catch
                     { }
                 }
                 else if ((pPath != null) && (pPath != string.Empty) && (Vars.IsRepairMode == InstallMode.UnInstall))
@@ -795,7 +787,7 @@ namespace IxvoVia
 
                         }
                     }
-                    catch (Exception ex)
+                    catch
                     { }
                 }
             }
@@ -1045,7 +1037,7 @@ namespace IxvoVia
                             }
                         }
                     }
-                    catch (Exception ex)
+                    catch
                     { }
                 }
 
@@ -1069,7 +1061,7 @@ namespace IxvoVia
                             }
                         }
                     }
-                    catch (Exception ex)
+                    catch
                     { }
                 }
                 else if ((pPath != null) && (pPath != string.Empty) && (Vars.IsRepairMode == InstallMode.UnInstall))
@@ -1089,7 +1081,7 @@ namespace IxvoVia
                         }
 
                     }
-                    catch (Exception ex)
+                    catch
                     { }
                 }
             }
