@@ -11,7 +11,7 @@ namespace IxvoVia
     {
         public static void Main(string[] args)
         {
-            Vars.IsRepairMode = (InstallMode)Enum.Parse(typeof(InstallMode), args[0]);
+            Vars.Mode = (InstallMode)Enum.Parse(typeof(InstallMode), args[0]);
             Vars.IxdeRopath = args[1];
             Vars.brandcaption = args[2];
             if (args.Length > 4)
@@ -24,7 +24,7 @@ namespace IxvoVia
             regfun.DoReg();
             foreach (String[] acad in Vars.acadList)
             {
-                if (Vars.IsRepairMode == InstallMode.UnInstall)
+                if (Vars.Mode == InstallMode.UnInstall)
                     regfun.doUnInstall(acad[1], acad[2]);
                 else
                     regfun.doInstall(acad[1], acad[2]);

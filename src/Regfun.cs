@@ -5,7 +5,7 @@
  * list of version keys or, in Repair mode, the keys listed in a .in file to doAutoCAD. doInstall
  * and doUnInstall hand one product key to doAllprofiles, which handles the current user through
  * doAllprofilesAdmin and then every hive under HKEY_USERS through doAllprofilesLocalUsers.
- * Vars.IsRepairMode decides which file steps run; template copying happens only outside Install
+ * Vars.Mode decides which file steps run; template copying happens only outside Install
  * mode, Repair creates the plot style folder and UnInstall removes BRAND.ctb from it.
  */
 using System;
@@ -22,7 +22,7 @@ namespace IxvoVia
 {
     /// <summary>
     /// Keeps no instance fields. Results go to the shared Vars lists, the registry and the file
-    /// system. The methods read Vars.IsRepairMode, Vars.IxdeRopath and Vars.brandcaption, so
+    /// system. The methods read Vars.Mode, Vars.IxdeRopath and Vars.brandcaption, so
     /// these are expected to be set before any of them runs.
     /// </summary>
     public class Regfun
@@ -97,7 +97,7 @@ namespace IxvoVia
         /// no previous-state buffer.
         /// </summary>
         [DllImport("advapi32.dll", CharSet = CharSet.Auto)]
-        public static extern Int32 AdjustTokenPrivileges(Int32 tokenhandle, Int32 disableprivs, [MarshalAs(UnmanagedType.Struct)] ref TOKEN_PRIVILEGES Newstate, Int32 bufferlength, Int32 PreivousState, Int32 Returnlength);
+        public static extern Int32 AdjustTokenPrivileges(Int32 tokenhandle, Int32 disableprivs, [MarshalAs(UnmanagedType.Struct)] ref TOKEN_PRIVILEGES Newstate, Int32 bufferlength, Int32 PreviousState, Int32 Returnlength);
 
         /// <summary>
         /// Loads a hive file as subkey lpSubKey under hKey; the return value is a Win32 error code,
@@ -114,13 +114,13 @@ namespace IxvoVia
         public static extern Int32 RegUnLoadKey(uint hKey, string lpSubKey);
         /// <summary>
         /// Fills Vars.acadList with installed products by passing one registry key at a time to
-        /// doAutoCAD; the key source depends on Vars.IsRepairMode.
+        /// doAutoCAD; the key source depends on Vars.Mode.
         /// </summary>
         public void DoReg()
         {
             // HKEY_LOCAL_MACHINE keys, one per version. doAutoCAD ignores a key it cannot read, so
             // listing versions that are not installed adds nothing.
-            String[] acadList4 = { @"SOFTWARE\Bluebeam Software\21",
+            String[] versionKeys = { @"SOFTWARE\Bluebeam Software\21",
                                    @"SOFTWARE\Bluebeam Software\20",
                                    @"SOFTWARE\Bluebeam Software\2019",
                                    @"SOFTWARE\Bluebeam Software\2018",
@@ -129,7 +129,7 @@ namespace IxvoVia
 
             // Repair mode reads the keys to process from RepairPath\brandfilename.in instead of
             // the fixed list, e.g. RepairPath C:\R and brandfilename B give C:\R\B.in.
-            if (Vars.IsRepairMode == InstallMode.Repair)
+            if (Vars.Mode == InstallMode.Repair)
             {
                 FileInfo fiFile = new FileInfo(Vars.RepairPath + "\\" + Vars.brandfilename + ".in");
                 if (fiFile.Exists)
@@ -173,14 +173,14 @@ namespace IxvoVia
             else
             {
                 // Any mode other than Repair scans every fixed version key.
-                foreach (String alist4 in acadList4)
+                foreach (String versionKey in versionKeys)
                 {
-                    this.doAutoCAD(alist4);
+                    this.doAutoCAD(versionKey);
                 }
             }
 
             // Add this for future possible third party product.
-            String[] acadList7 =  {  @"SOFTWARE\drcauto\!SlingShot Max\Release 2008\APPLICATIONS\Toolkit Max",
+            String[] thirdPartyKeys =  {  @"SOFTWARE\drcauto\!SlingShot Max\Release 2008\APPLICATIONS\Toolkit Max",
                                      @"SOFTWARE\drcauto\!SlingShot Max\Release 2009\APPLICATIONS\Toolkit Max",
                                      @"SOFTWARE\drcauto\!SlingShot Max\Release 2010\APPLICATIONS\Toolkit Max",
                                     
@@ -202,9 +202,9 @@ namespace IxvoVia
                                      @"SOFTWARE\Wow6432Node\CADSTA\CADSTA Elements\Release 2012\APPLICATIONS\CADSTA Max",
                                      @"SOFTWARE\Wow6432Node\CADSTA\CADSTA Elements\Release 2013\APPLICATIONS\CADSTA Max" };
 
-            foreach (String alist7 in acadList7)
+            foreach (String thirdPartyKey in thirdPartyKeys)
             {
-                this.doThirdParty(alist7);
+                this.doThirdParty(thirdPartyKey);
             }
         }
         /// <summary>
@@ -215,7 +215,7 @@ namespace IxvoVia
         {
             // RoamableRootFolder is read from HKEY_CURRENT_USER and joined directly with Support\,
             // so the value is expected to end with a backslash.
-            string udsReg = RFunct.ReadValue(Registry.CurrentUser, keyName, "RoamableRootFolder");
+            string roamableRootFolder = RFunct.ReadValue(Registry.CurrentUser, keyName, "RoamableRootFolder");
 
             String cuix_file;
             // The file name comes from the release text in the key. LT keys holding R15 to R18 get
@@ -231,7 +231,7 @@ namespace IxvoVia
             }
             // fileCopy overwrites any existing copy and falls back to localized Support folders
             // when the file is not directly under UserDataCache\Support.
-            fileCopy(location + @"\UserDataCache\Support\" + cuix_file , udsReg + @"Support\" + cuix_file);
+            fileCopy(location + @"\UserDataCache\Support\" + cuix_file , roamableRootFolder + @"Support\" + cuix_file);
 
             LogBL.WriteLog("Installing ...");
             doAllprofiles(keyName);
@@ -239,11 +239,11 @@ namespace IxvoVia
 
         /// <summary>
         /// Runs the same profile pass as doInstall but copies no menu file. The steps that differ
-        /// by mode are chosen inside the profile methods from Vars.IsRepairMode.
+        /// by mode are chosen inside the profile methods from Vars.Mode.
         /// </summary>
         public void doUnInstall(string location, string keyName)
         {
-            string udsReg = RFunct.ReadValue(Registry.CurrentUser, keyName, "RoamableRootFolder");
+            string roamableRootFolder = RFunct.ReadValue(Registry.CurrentUser, keyName, "RoamableRootFolder");
 
             LogBL.WriteLog("UnInstalling ...");
             //also remove registry info
@@ -262,7 +262,7 @@ namespace IxvoVia
                 // In Repair mode the last path segment of the listed key is cut off, e.g.
                 // SOFTWARE\A\21\Revu becomes SOFTWARE\A\21. Replace removes every occurrence of that
                 // segment, not just the trailing one; keys containing zwcad keep their full path.
-                if (Vars.IsRepairMode == InstallMode.Repair)
+                if (Vars.Mode == InstallMode.Repair)
                     curKey = curKey.Replace(@"\" + curKey.Split('\\').LastOrDefault(), string.Empty);
             }
 
@@ -309,12 +309,12 @@ namespace IxvoVia
 
                 // The folder is read from the Revu subkey; the Capabilities path is used only for
                 // keys containing progecad.
-                string curKey2 = curKey + "\\Revu\\Capabilities";
+                string curKeyCapabilities = curKey + "\\Revu\\Capabilities";
                 string curKeyRevu = curKey + "\\Revu";
 
                 // Keys without progecad take their folder from RevuLauncherFolder; keys with it
                 // take both name and folder from Capabilities\CurDir.
-                if (!curKey2.ToLower().Contains("progecad"))
+                if (!curKeyCapabilities.ToLower().Contains("progecad"))
                 {
                     revuInstallLocation = RFunct.ReadValue(Registry.LocalMachine, curKeyRevu, "RevuLauncherFolder");
                     // The name is a fixed prefix plus a version label. A key ending in 21 or 20 is
@@ -324,17 +324,17 @@ namespace IxvoVia
                 }
                 else
                 {
-                    strProdName = RFunct.ReadValue(Registry.LocalMachine, curKey2, "CurDir");
+                    strProdName = RFunct.ReadValue(Registry.LocalMachine, curKeyCapabilities, "CurDir");
                     if (strProdName != null)
                         strProdName = new DirectoryInfo(strProdName).Name;
 
-                    revuInstallLocation = RFunct.ReadValue(Registry.LocalMachine, curKey2, "CurDir");
+                    revuInstallLocation = RFunct.ReadValue(Registry.LocalMachine, curKeyCapabilities, "CurDir");
                 }
-                if ((curKey2 != null) && (strProdName != null) && (revuInstallLocation != null))
+                if ((curKeyCapabilities != null) && (strProdName != null) && (revuInstallLocation != null))
                 {
                     String[] strToAdd = new String[4];
                     strToAdd[0] = strProdName;
-                    if (curKey2.Contains("Wow6432Node"))
+                    if (curKeyCapabilities.Contains("Wow6432Node"))
                     {
                         strToAdd[1] = revuInstallLocation.Trim();
                     }
@@ -454,30 +454,30 @@ namespace IxvoVia
             // With no hives there is nothing to rewrite or unload.
             if (names.Length == 0) return;
 
-            foreach (String s in names)
+            foreach (String hive in names)
             {
               
                 // A hive without this product's Profiles key yields null and is skipped.
-                String[] localUsers = RFunct.ReadSubKeys(Registry.Users, s + "\\" + keyName + "\\Profiles");
+                String[] profiles = RFunct.ReadSubKeys(Registry.Users, hive + "\\" + keyName + "\\Profiles");
 
                 // Both branches end up reading Profiles from the key without Wow6432Node, matching
                 // the current-user pass.
                 if (!keyName.Contains("Wow6432Node"))
                 {
-                    if (localUsers != null) doAllprofilesLocalUsers(localUsers, s, keyName);
+                    if (profiles != null) doAllprofilesLocalUsers(profiles, hive, keyName);
                 }
 
                 if (keyName.Contains("Wow6432Node"))
                 {
-                    String[] localUsers2 = RFunct.ReadSubKeys(Registry.Users, s + "\\" + keyName.Replace("Wow6432Node\\", "") + "\\Profiles");
-                    if (localUsers2 != null)
+                    String[] nativeProfiles = RFunct.ReadSubKeys(Registry.Users, hive + "\\" + keyName.Replace("Wow6432Node\\", "") + "\\Profiles");
+                    if (nativeProfiles != null)
                     {
-                        doAllprofilesLocalUsers(localUsers2, s, keyName.Replace("Wow6432Node\\", ""));
+                        doAllprofilesLocalUsers(nativeProfiles, hive, keyName.Replace("Wow6432Node\\", ""));
                     }
                 }
                 // The return code is not examined, so a hive that cannot be unloaded passes
                 // silently.
-                RegUnLoadKey(HKEY_USERS, s);
+                RegUnLoadKey(HKEY_USERS, hive);
 
             }
         }
@@ -498,8 +498,8 @@ namespace IxvoVia
 
             if (keyName.Contains("LT"))
             {
-                string keyAcad2 = strUser + "\\" + keyName + @"\FixedProfile\General";
-                if (Vars.IsRepairMode != InstallMode.Install)
+                string keyFixedProfile = strUser + "\\" + keyName + @"\FixedProfile\General";
+                if (Vars.Mode != InstallMode.Install)
                 {
                 }
             }
@@ -525,8 +525,8 @@ namespace IxvoVia
                         try
 
                         {
-                            string tPath2 = RFunct.ReadValue(Registry.Users, keyAcad, regStr);
-                            string[] xList = tPath2.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+                            string curValue = RFunct.ReadValue(Registry.Users, keyAcad, regStr);
+                            string[] xList = curValue.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
                             string tPathNew = "";
                             foreach (string x in xList)
                             {
@@ -560,15 +560,15 @@ namespace IxvoVia
                     {
                         // LT profiles keep their search path in the Support value of General.
                         regStr = "Support";
-                        string keyAcad2 = strUser + "\\" + keyName + @"\Profiles\" + subKey + @"\Menus";
+                        string keyMenus = strUser + "\\" + keyName + @"\Profiles\" + subKey + @"\Menus";
                         string value = "Pop6";
 
                         // The Pop6 menu slot is set back to ACADLT pop6 on UnInstall and to the
                         // product's menu in every other mode.
-                        if (Vars.IsRepairMode == InstallMode.UnInstall)
-                            RFunct.WriteValue(Registry.Users, keyAcad2, value, "ACADLT pop6");
+                        if (Vars.Mode == InstallMode.UnInstall)
+                            RFunct.WriteValue(Registry.Users, keyMenus, value, "ACADLT pop6");
                         else
-                            RFunct.WriteValue(Registry.Users, keyAcad2, value, "brandd POP1");
+                            RFunct.WriteValue(Registry.Users, keyMenus, value, "brandd POP1");
                         pPath = RFunct.ReadValue(Registry.Users, keyAcad, "PrinterStyleSheetDir");
 
                     }
@@ -600,8 +600,8 @@ namespace IxvoVia
                     {
                         // A missing value makes Split throw on null. The catch shows it and
                         // processing goes on with the trusted paths.
-                        string tPath2 = RFunct.ReadValue(Registry.Users, keyAcad, regStr);
-                        string[] xList = tPath2.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+                        string curValue = RFunct.ReadValue(Registry.Users, keyAcad, regStr);
+                        string[] xList = curValue.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
                         string tPathNew = "";
                         string tPathTemp = "";
 
@@ -651,10 +651,10 @@ namespace IxvoVia
                         {
                             string[] xList;
 
-                            string tPath2 = RFunct.ReadValue(Registry.Users, keyAcad, "TRUSTEDPATHS");
+                            string trustedPaths = RFunct.ReadValue(Registry.Users, keyAcad, "TRUSTEDPATHS");
                             // When the profile has no TRUSTEDPATHS value yet, it is created with
                             // just the product folder.
-                            if (tPath2 == null)
+                            if (trustedPaths == null)
                             {
                                 RFunct.WriteValue(Registry.Users, keyAcad, "TRUSTEDPATHS", Vars.IxdeRopath);
                             }
@@ -662,7 +662,7 @@ namespace IxvoVia
                             {
                                 // Same rewrite as the search path: appdata entries made portable,
                                 // brand entries dropped, product folder put first.
-                                xList = tPath2.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+                                xList = trustedPaths.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
                                 string tPathNew = "";
                                 string tPathTemp = "";
                                 foreach (string x in xList)
@@ -696,16 +696,16 @@ namespace IxvoVia
 
                 // Runs in Repair and UnInstall modes only. A null tPath passes this test, fails
                 // inside the try, and the copy is skipped.
-                if ((tPath != string.Empty) && (Vars.IsRepairMode != InstallMode.Install))
+                if ((tPath != string.Empty) && (Vars.Mode != InstallMode.Install))
                 {
                     // Seems to default to SYSTEM local user account's variable without the line below
                     try
                     {
                         // WMI reports the interactively logged-on user as DOMAIN\name, which can
                         // differ from the account this process runs under.
-                        ManagementObjectSearcher ComputerSystem = new ManagementObjectSearcher("SELECT UserName FROM Win32_ComputerSystem");
-                        ManagementObjectCollection logedinuser = ComputerSystem.Get();
-                        string user = (string)logedinuser.Cast<ManagementBaseObject>().First()["UserName"];
+                        ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT UserName FROM Win32_ComputerSystem");
+                        ManagementObjectCollection loggedOnUsers = searcher.Get();
+                        string user = (string)loggedOnUsers.Cast<ManagementBaseObject>().First()["UserName"];
                         // With nobody logged on, UserName is null and Split throws, so the empty
                         // catch skips the copy.
                         string newPath = tPath.Split(':')[0] + @":\users\" + user.Split('\\')[1];
@@ -747,7 +747,7 @@ namespace IxvoVia
                 // In Repair mode only the folder meant for BRAND.ctb is created, from the
                 // first ';' entry. For example, C:\Styles;D:\More gives C:\Styles; no .ctb file is
                 // written here.
-                if ((pPath != null) && (pPath != string.Empty) && (Vars.IsRepairMode == InstallMode.Repair))
+                if ((pPath != null) && (pPath != string.Empty) && (Vars.Mode == InstallMode.Repair))
                 {
                     try
                     {
@@ -756,8 +756,8 @@ namespace IxvoVia
                         string[] xList = pPath.Split(new char[] { ';' });
                         if (xList.Length > 0)
                         {
-                            string blockPath = xList[0];
-                            FileInfo fi2 = new FileInfo(blockPath + "\\BRAND.ctb");
+                            string plotStylePath = xList[0];
+                            FileInfo fi2 = new FileInfo(plotStylePath + "\\BRAND.ctb");
 
                             if (!fi2.Directory.Exists)
                             {
@@ -770,7 +770,7 @@ namespace IxvoVia
                     catch
                     { }
                 }
-                else if ((pPath != null) && (pPath != string.Empty) && (Vars.IsRepairMode == InstallMode.UnInstall))
+                else if ((pPath != null) && (pPath != string.Empty) && (Vars.Mode == InstallMode.UnInstall))
                 {
                     try
                     {
@@ -778,8 +778,8 @@ namespace IxvoVia
                         string[] xList = pPath.Split(new char[] { ';' });
                         if (xList.Length > 0)
                         {
-                            string blockPath = xList[0];
-                            FileInfo fi2 = new FileInfo(blockPath + "\\BRAND.ctb");
+                            string plotStylePath = xList[0];
+                            FileInfo fi2 = new FileInfo(plotStylePath + "\\BRAND.ctb");
 
                             // Deletes the style sheet only when present, so a missing file is not
                             // an error.
@@ -809,12 +809,12 @@ namespace IxvoVia
             string keyAcad;
             string tPath;
             string pPath = string.Empty;
-            string tPath2;
+            string trustedPaths;
 
             if (keyName.Contains("LT"))
             {
-                string keyAcad2 = keyName + @"\FixedProfile\General";
-                if (Vars.IsRepairMode != InstallMode.Install)
+                string keyFixedProfile = keyName + @"\FixedProfile\General";
+                if (Vars.Mode != InstallMode.Install)
                 {
                 }
             }
@@ -838,8 +838,8 @@ namespace IxvoVia
                         try
 
                         {
-                            string tPath3 = RFunct.ReadValue(Registry.CurrentUser, keyAcad, regStr);
-                            string[] xList = tPath3.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+                            string curValue = RFunct.ReadValue(Registry.CurrentUser, keyAcad, regStr);
+                            string[] xList = curValue.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
                             string tPathNew = "";
                             foreach (string x in xList)
                             {
@@ -871,15 +871,15 @@ namespace IxvoVia
                     if (keyName.Contains("LT"))
                     {
                         regStr = "Support";
-                        string keyAcad2 = keyName + @"\Profiles\" + subKey + @"\Menus";
+                        string keyMenus = keyName + @"\Profiles\" + subKey + @"\Menus";
                         string value = "Pop6";
 
                         // The Pop6 menu slot gets ACADLT pop6 back on UnInstall and the product's
                         // menu otherwise.
-                        if (Vars.IsRepairMode == InstallMode.UnInstall)
-                            RFunct.WriteValue(Registry.CurrentUser, keyAcad2, value, "ACADLT pop6");
+                        if (Vars.Mode == InstallMode.UnInstall)
+                            RFunct.WriteValue(Registry.CurrentUser, keyMenus, value, "ACADLT pop6");
                         else
-                            RFunct.WriteValue(Registry.CurrentUser, keyAcad2, value, "brandd POP1");
+                            RFunct.WriteValue(Registry.CurrentUser, keyMenus, value, "brandd POP1");
                         pPath = RFunct.ReadValue(Registry.CurrentUser, keyAcad, "PrinterStyleSheetDir");
                     }
                     else
@@ -909,8 +909,8 @@ namespace IxvoVia
                         // Same rewrite as in doAllprofilesLocalUsers: appdata entries become
                         // %USERPROFILE% paths, brand entries are dropped, and Vars.IxdeRopath
                         // goes first.
-                        string tPath4 = RFunct.ReadValue(Registry.CurrentUser, keyAcad, regStr);
-                        string[] xList = tPath4.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+                        string curValue = RFunct.ReadValue(Registry.CurrentUser, keyAcad, regStr);
+                        string[] xList = curValue.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
                         string tPathNew = "";
                         string tPathTemp = "";
                         foreach (string x in xList)
@@ -946,8 +946,8 @@ namespace IxvoVia
                         {
                             string[] xList;
 
-                            tPath2 = RFunct.ReadValue(Registry.CurrentUser, keyAcad, "TRUSTEDPATHS");
-                            if (tPath2 == null)
+                            trustedPaths = RFunct.ReadValue(Registry.CurrentUser, keyAcad, "TRUSTEDPATHS");
+                            if (trustedPaths == null)
                             {
                                 // Without an existing TRUSTEDPATHS value, the product folder
                                 // becomes the whole value.
@@ -955,7 +955,7 @@ namespace IxvoVia
                             }
                             else
                             {
-                                xList = tPath2.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+                                xList = trustedPaths.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
                                 string tPathNew = "";
                                 string tPathTemp = "";
                                 foreach (string x in xList)
@@ -984,7 +984,7 @@ namespace IxvoVia
                     }
                 }
 
-                if ((tPath != string.Empty) && (Vars.IsRepairMode != InstallMode.Install))
+                if ((tPath != string.Empty) && (Vars.Mode != InstallMode.Install))
                 {
                     // Seems to default to SYSTEM local user account's variable without the line below
                     try
@@ -996,11 +996,11 @@ namespace IxvoVia
                         if (xList.Length > 0)
                         {
                             tPath = xList[0];
-                            ManagementObjectSearcher ComputerSystem = new ManagementObjectSearcher("SELECT UserName FROM Win32_ComputerSystem");
-                            ManagementObjectCollection logedinuser = ComputerSystem.Get();
+                            ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT UserName FROM Win32_ComputerSystem");
+                            ManagementObjectCollection loggedOnUsers = searcher.Get();
                             // With nobody logged on, UserName is null and the Split below throws,
                             // so no template is copied.
-                            string user = (string)logedinuser.Cast<ManagementBaseObject>().First()["UserName"];
+                            string user = (string)loggedOnUsers.Cast<ManagementBaseObject>().First()["UserName"];
                             string newPath = tPath.Split(':')[0] + @":\users\" + user.Split('\\')[1];
 
                             tPath = tPath.ToLower().Replace(tPath.Split(':')[0].ToLower() + @":\users\" + Environment.UserName.ToLower(), newPath.ToLower());
@@ -1043,7 +1043,7 @@ namespace IxvoVia
 
                 // In Repair mode only the folder for BRAND.ctb is created, from the
                 // first plot style entry.
-                if ((pPath != null) && (pPath != string.Empty) && (Vars.IsRepairMode == InstallMode.Repair))
+                if ((pPath != null) && (pPath != string.Empty) && (Vars.Mode == InstallMode.Repair))
                 {
                     try
                     {
@@ -1052,8 +1052,8 @@ namespace IxvoVia
                         string[] xList = pPath.Split(new char[] { ';' });
                         if (xList.Length > 0)
                         {
-                            string blockPath = xList[0];
-                            FileInfo fi2 = new FileInfo(blockPath + "\\BRAND.ctb");
+                            string plotStylePath = xList[0];
+                            FileInfo fi2 = new FileInfo(plotStylePath + "\\BRAND.ctb");
 
                             if (!fi2.Directory.Exists)
                             {
@@ -1064,7 +1064,7 @@ namespace IxvoVia
                     catch
                     { }
                 }
-                else if ((pPath != null) && (pPath != string.Empty) && (Vars.IsRepairMode == InstallMode.UnInstall))
+                else if ((pPath != null) && (pPath != string.Empty) && (Vars.Mode == InstallMode.UnInstall))
                 {
                     try
                     {
@@ -1072,8 +1072,8 @@ namespace IxvoVia
                         string[] xList = pPath.Split(new char[] { ';' });
                         if (xList.Length > 0)
                         {
-                            string blockPath = xList[0];
-                            FileInfo fi2 = new FileInfo(blockPath + "\\BRAND.ctb");
+                            string plotStylePath = xList[0];
+                            FileInfo fi2 = new FileInfo(plotStylePath + "\\BRAND.ctb");
 
                             // Removes BRAND.ctb from the first plot style folder only when the
                             // file exists.

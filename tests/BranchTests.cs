@@ -23,14 +23,14 @@ namespace IxvoVia.Tests
             RFunct.WriteValue(Registry.CurrentUser, Key, "RoamableRootFolder", root + @"/roam\");
             Lay(Key + @"\Profiles\Default\General", "Support", @"C:\Brand\old;C:\A");
 
-            Vars.IsRepairMode = InstallMode.Install;
+            Vars.Mode = InstallMode.Install;
             regfun.doInstall(location, Key);
 
             Assert.Equal("menu", File.ReadAllText(root + "/roam/Support/acadlt.cuix"));
             AssertBoth(brandFolder + @";C:\A", Key + @"\Profiles\Default\General", "Support");
             AssertBoth("brandd POP1", Key + @"\Profiles\Default\Menus", "Pop6");
 
-            Vars.IsRepairMode = InstallMode.UnInstall;
+            Vars.Mode = InstallMode.UnInstall;
             regfun.doUnInstall(location, Key);
 
             AssertBoth("ACADLT pop6", Key + @"\Profiles\Default\Menus", "Pop6");
@@ -42,7 +42,7 @@ namespace IxvoVia.Tests
             const String Key = @"SOFTWARE\IxvoViaTest\ZWCAD\2020";
             RFunct.WriteValue(Registry.LocalMachine, Key, "Location", root + "/zwcad 2020");
             Lay(Key + @"\Profiles\Default\Config", "ZWCAD", @"C:\Brand\old;C:\A");
-            Vars.IsRepairMode = InstallMode.Install;
+            Vars.Mode = InstallMode.Install;
 
             regfun.doAutoCAD(Key);
             Assert.Equal(new[] { "zwcad 2020", root + "/zwcad 2020", Key, null }, Vars.acadList.Single());
@@ -58,7 +58,7 @@ namespace IxvoVia.Tests
             String[] values = { "Blocks", "Menu", "SRCHPATH", "BLOCKSPATH", "MENUPATH" };
             RFunct.WriteValue(Registry.LocalMachine, Key + @"\Revu\Capabilities", "CurDir", root + "/progecad 2020");
             foreach (String value in values) Lay(Key + @"\Revu\Profiles\Default\Config", value, @"C:\Brand\old;C:\A");
-            Vars.IsRepairMode = InstallMode.Install;
+            Vars.Mode = InstallMode.Install;
 
             regfun.doAutoCAD(Key);
             Assert.Equal(new[] { "progecad 2020", root + "/progecad 2020", Key + @"\Revu", null }, Vars.acadList.Single());
@@ -75,7 +75,7 @@ namespace IxvoVia.Tests
             foreach (String key in new[] { Key + @"\Profiles\Default", Key + @"\Profiles\Fresh", OldKey + @"\Profiles\Default" })
                 Lay(key + @"\General", "ACAD", @"C:\A");
             Lay(Key + @"\Profiles\Default\Variables", "TRUSTEDPATHS", @"C:\Brand\old;C:\T");
-            Vars.IsRepairMode = InstallMode.Install;
+            Vars.Mode = InstallMode.Install;
 
             regfun.doInstall(location, Key);
             regfun.doInstall(location, OldKey);

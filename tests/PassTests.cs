@@ -88,7 +88,7 @@ namespace IxvoVia.Tests
         [Fact]
         public void DoRegRecordsALaidOutThirdPartyApplication()
         {
-            Vars.IsRepairMode = InstallMode.Install;
+            Vars.Mode = InstallMode.Install;
             new Regfun().DoReg();
             Assert.Empty(Vars.thirdPartyList);
 

@@ -1,7 +1,7 @@
 namespace IxvoVia.Class
 {
     /// <summary>
-    /// The pass the program runs, given as its first argument; Regfun compares Vars.IsRepairMode
+    /// The pass the program runs, given as its first argument; Regfun compares Vars.Mode
     /// with it to choose the file steps.
     /// </summary>
     public enum InstallMode

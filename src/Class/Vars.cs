@@ -21,7 +21,7 @@ namespace IxvoVia.Class
         /// The release text of each third-party application found.
         /// </summary>
         public static List<String> thirdPartyCheck = new List<String>();
-        public static InstallMode IsRepairMode;
+        public static InstallMode Mode;
         public static String IxdeRopath;
         public static String brandcaption;
         public static String RepairPath;
