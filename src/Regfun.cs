@@ -454,30 +454,33 @@ namespace IxvoVia
             // With no hives there is nothing to rewrite or unload.
             if (names.Length == 0) return;
 
-            foreach (String hive in names)
+            foreach (String s in names)
             {
               
                 // A hive without this product's Profiles key yields null and is skipped.
-                String[] profiles = RFunct.ReadSubKeys(Registry.Users, hive + "\\" + keyName + "\\Profiles");
+                String[] profiles = RFunct.ReadSubKeys(Registry.Users, s + "\\" + keyName + "\\Profiles");
 
                 // Both branches end up reading Profiles from the key without Wow6432Node, matching
                 // the current-user pass.
                 if (!keyName.Contains("Wow6432Node"))
                 {
-                    if (profiles != null) doAllprofilesLocalUsers(profiles, hive, keyName);
+                    if (profiles != null) doAllprofilesLocalUsers(profiles, s, keyName);
                 }
 
                 if (keyName.Contains("Wow6432Node"))
                 {
-                    String[] nativeProfiles = RFunct.ReadSubKeys(Registry.Users, hive + "\\" + keyName.Replace("Wow6432Node\\", "") + "\\Profiles");
+                    String[] nativeProfiles = RFunct.ReadSubKeys(Registry.Users, s + "\\" + keyName.Replace("Wow6432Node\\", "") + "\\Profiles");
                     if (nativeProfiles != null)
                     {
-                        doAllprofilesLocalUsers(nativeProfiles, hive, keyName.Replace("Wow6432Node\\", ""));
+                        doAllprofilesLocalUsers(nativeProfiles, s, keyName.Replace("Wow6432Node\\", ""));
                     }
                 }
                 // The return code is not examined, so a hive that cannot be unloaded passes
                 // silently.
-                RegUnLoadKey(HKEY_USERS, hive);
+                RegUnLoadKey(
+                                                      HKEY_USERS,
+                                                      s
+                                                     );
 
             }
         }
